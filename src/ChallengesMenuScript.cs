@@ -64,6 +64,7 @@ public class ChallengesMenuScript : MonoBehaviour {
 
             //Cargar Res desde el archivo de niveles
             LoadNuts();
+            LockButtons();
 
             //Inicializar animación
             action = "Loading";

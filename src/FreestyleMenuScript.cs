@@ -490,7 +490,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 							}else if (touchPosition[1] > model_y_max - _joint_properties[imove].Radius){
 								touchPosition[1] = model_y_max - (float)_joint_properties[imove].Radius;
 							}
-							_joint_properties[imove].Position = touchPosition;
+							_joint_properties[imove].Position = (Vector2_double)touchPosition;
 							HorizontalMarker.SetPosition(0, new Vector2(-30.0f,touchPosition[1]));
 							HorizontalMarker.SetPosition(1, new Vector2(30.0f,touchPosition[1]));
 							VerticalMarker.SetPosition(0, new Vector2(touchPosition[0],-10.0f));
