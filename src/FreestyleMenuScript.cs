@@ -1846,7 +1846,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 				float dist = (position - 0.5f*(Pi+Pj)).magnitude;
 				if (dist < mindist)
 				{
-					mindist = dist_rb;
+					mindist = dist;
 					istart_bar = i;
 				}
 			}

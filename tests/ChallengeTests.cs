@@ -8,20 +8,23 @@ public class ChallengeTests
 	public void MenuLocksLevelsAndGrowsBadgesFromBestScores()
 	{
 		Game g = new Game();
-		PlayerPrefs.SetFloat("HS_L1", 500);
-		PlayerPrefs.SetFloat("HS_L2", 75);
+		PlayerPrefs.SetFloat("HS_L2", 150);
+		PlayerPrefs.SetFloat("HS_L3", 50);
 		g.Player.Click("OnClickChallenges");
-		g.Player.Frames(12 + 100);
-		Assert.Equal(240f, g.Menu.NutList[0]);
+		g.Player.Frames(12 + 52);
+		Assert.Equal(75f, g.Menu.NutList[3]);
+		Assert.Equal(1f, g.Menu.S21.transform.localScale.x, 1);
+		Assert.Equal(0f, g.Menu.S22.transform.localScale.x);
+		g.Player.Frames(60);
+		Assert.Equal(1f, g.Menu.S22.transform.localScale.x, 3);
+		Assert.Equal(0f, g.Menu.S23.transform.localScale.x);
 		Assert.True(g.Menu.B1.interactable);
-		Assert.True(g.Menu.B2.interactable);
-		// A best score equal to the first threshold opens the next level but earns no badge.
+		Assert.False(g.Menu.B2.interactable);
 		Assert.True(g.Menu.B3.interactable);
-		Assert.False(g.Menu.B4.interactable);
-		Assert.Equal(1f, g.Menu.S11.transform.localScale.x, 3);
-		Assert.Equal(1f, g.Menu.S12.transform.localScale.x, 3);
-		Assert.Equal(0f, g.Menu.S13.transform.localScale.x);
-		Assert.Equal(0f, g.Menu.S21.transform.localScale.x);
+		// A best score equal to the first threshold opens the next level but earns no badge.
+		Assert.True(g.Menu.B4.interactable);
+		Assert.Equal(0f, g.Menu.S31.transform.localScale.x);
+		Assert.False(g.Menu.B5.interactable);
 	}
 
 	[Fact]
@@ -80,22 +83,15 @@ public class ChallengeTests
 		Assert.Equal(0f, g.Menu.S11.transform.localScale.x);
 	}
 
-	/// <summary>Level 1: one bar dragged from the pin down to the load.</summary>
-	static Game SolveLevelOne()
-	{
-		Game g = new Game().Challenge(1);
-		g.Player.Click("OnClickButAddBar");
-		g.Drag(0, 2.5f, 0, 0);
-		g.Player.Click("OnClickButStart");
-		g.RunUntil("Scoring");
-		g.Player.Frames(100);
-		return g;
-	}
-
 	[Fact]
 	public void SolvedLevelIsScoredStarredSavedAndOpensTheNext()
 	{
-		Game g = SolveLevelOne();
+		// Level 1: a joint between the pin and the load, and a bar to each.
+		Game g = new Game().Challenge(1);
+		g.Build(new float[,] { { 0, 1.2f } }, new int[,] { { 0, 2 }, { 2, 1 } });
+		g.Player.Click("OnClickButStart");
+		g.RunUntil("Scoring");
+		g.Player.Frames(100);
 		float best = PlayerPrefs.GetFloat("HS_L1", 0);
 		Assert.True(best > 240);
 		Assert.Equal("Score: " + best.ToString("f0"), g.Play.TextScore.text);
@@ -105,7 +101,7 @@ public class ChallengeTests
 		g.Player.Click("OnClickButNew");
 		Assert.Empty(g.Play._bars);
 		g.Player.Click("LoadHS");
-		Assert.Single(g.Play._bars);
+		Assert.Equal(2, g.Play._bars.Count);
 		g.Player.Click("OnClickButMenu");
 		g.Player.Frames(12 + 100);
 		Assert.Equal("ChallengesMenuScene", g.Scene);

@@ -132,6 +132,17 @@ public class FreeModeTests
 	}
 
 	[Fact]
+	public void TapOnTwoBarsPicksTheOneWhoseMiddleIsNearer()
+	{
+		Game g = Game.FreeMode();
+		g.Build(new float[,] { { -3, 0 }, { 1, 0 }, { -2, 0.4f }, { 2, 0.4f } }, new int[,] { { 0, 1 }, { 2, 3 } });
+		g.Player.Click("OnClickButRemove");
+		g.Tap(0, 0.2f);
+		Assert.Single(g.Play._bars);
+		Assert.Equal(0, g.Play._bar_properties[0].node_i);
+	}
+
+	[Fact]
 	public void UndoRedoKeepFifteenStatesAndNewClears()
 	{
 		Game g = Game.FreeMode();

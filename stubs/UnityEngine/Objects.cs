@@ -173,8 +173,6 @@ namespace UnityEngine.SceneManagement
 		internal readonly List<GameObject> roots = new List<GameObject>();
 
 		public string name { get; internal set; }
-
-		public GameObject[] GetRootGameObjects() { return roots.ToArray(); }
 	}
 
 	public static class SceneManager
