@@ -30,6 +30,11 @@ public class ScenePlayer
 		{ "OnClickButUndo", "ButUndo" }, { "OnClickButRedo", "ButRedo" }, { "OnClickButNew", "ButNew" },
 	};
 
+	static ScenePlayer()
+	{
+		for (int k = 1; k <= 24; k++) ButtonOf["OnClickCh" + k] = "B" + k;
+	}
+
 	readonly TextWriter output;
 	bool started;
 
@@ -39,7 +44,6 @@ public class ScenePlayer
 	public ScenePlayer(TextWriter output)
 	{
 		this.output = output;
-		for (int k = 1; k <= 24; k++) ButtonOf["OnClickCh" + k] = "B" + k;
 		Screen.width = 800;
 		Screen.height = 480;
 		Application.quitting += () => Quit = true;
@@ -69,7 +73,7 @@ public class ScenePlayer
 			if (go.GetComponent<CanvasGroup>() == null) go.AddComponent<CanvasGroup>();
 			if (go.GetComponent<SpriteRenderer>() == null) go.AddComponent<SpriteRenderer>();
 			if (f.Name == "ButReset" || f.Name == "ButUnlock") ((Button)c).interactable = false;
-			if (c is Scrollbar && f.Name == "SlowMotion") ((Scrollbar)c).value = 1;
+			if (f.Name == "SlowMotion") ((Scrollbar)c).value = 1;
 			if (f.Name == "OptionsBox") go.GetComponent<CanvasGroup>().alpha = 0;
 			f.SetValue(Script, (object)c ?? go);
 		}
