@@ -74,7 +74,7 @@ public class Game
 		Player.Click("OnClickButAddBar");
 		for (int i = 0; i < bars.GetLength(0); i++)
 		{
-			Vector2 a = Play._joint_properties[bars[i, 0]].Position.ToV2(), b = Play._joint_properties[bars[i, 1]].Position.ToV2();
+			Vector2 a = Joint(bars[i, 0]), b = Joint(bars[i, 1]);
 			Drag(a.x, a.y, b.x, b.y);
 		}
 	}
