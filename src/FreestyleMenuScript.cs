@@ -992,7 +992,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 		if (_joint_properties.Count == 0){
 			// blink on branches menu buttons (like addroller)
 			Arrow1.transform.localScale = new Vector3(1.0f + 0.05f*Mathf.Sin(10*Time.time),1.0f + 0.05f*Mathf.Sin(10*Time.time),1.0f );
-			if (initialAction == "RemoveNode"){
+			if (initialAction == "Remove"){
 				if (Application.systemLanguage == SystemLanguage.Spanish){
 					DialogText.text = "No hay nodos para borrar.\n Debes agregar nodos!";
 				}else{

@@ -295,6 +295,10 @@ public class FreeModeTests
 	public void HintsShowWhenAToolHasNothingToActOn()
 	{
 		Game g = Game.FreeMode();
+		g.Player.Click("OnClickButRemove");
+		g.Player.Frame();
+		Assert.StartsWith("There are no joints to delete.", g.Play.DialogText.text);
+		Assert.Equal(Color.white, g.Play.Arrow1.color);
 		g.Player.Click("OnClickButAddPin");
 		g.Player.Frame();
 		Assert.StartsWith("Pins can only be added", g.Play.DialogText.text);
