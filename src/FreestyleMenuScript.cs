@@ -89,6 +89,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 
 	public int istart = -1;
 	public int imove = -1;
+	bool imove_added = false;
 	public double refArea = 9.2750e-04f;
 	private double RefWeight = 6.25;
 	public double dist_tol;
@@ -329,11 +330,11 @@ public class FreestyleMenuScript : MonoBehaviour {
 		} else {
 		
 		if (Input.touchCount == 2){
-			// A second finger cancels any gesture that was starting. If the joint being dragged is
-			// the last one in the list, as a joint added by this drag is, it is removed so no
+			// A second finger cancels any gesture that was starting. If the joint being dragged was
+			// added by this drag, and so is the last one in the list, it is removed so no
 			// half-placed joint is left.
 			istart = -1;
-			if (imove == _joint_properties.Count -1 && imove > -1){
+			if (imove_added && imove == _joint_properties.Count -1 && imove > -1){
 				RemoveNode(imove);
 				imove = -1;
 			}
@@ -454,6 +455,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 						// Grabbing an existing joint uses half the normal pick distance. A miss
 						// creates a new joint with its pin, roller and weight sprites hidden.
 						imove = FindClosestNodeTight(touchPosition);				// array index of node
+						imove_added = imove <= -1;
 						gridImg.enabled = true;
 						rulerImg.enabled = true;
 						HorizontalMarker.SetPosition(0, new Vector2(-30.0f,touchPosition[1]));

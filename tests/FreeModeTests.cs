@@ -276,11 +276,16 @@ public class FreeModeTests
 	public void TwoFingersZoomAndPanAndDropAHalfPlacedJoint()
 	{
 		Game g = Game.FreeMode();
+		g.Build(new float[,] { { -2, 0 }, { 2, 0 } }, new int[,] { { 0, 1 } });
 		g.Player.Click("OnClickButAddNode");
-		g.Touch(TouchPhase.Began, 0, 0);
-		Assert.Single(g.Play._joints);
+		// A joint that was already there, grabbed by the first finger, stays.
+		g.Touch(TouchPhase.Began, 2, 0);
 		g.Player.Touch(TouchPhase.Began, 1, new Vector2(300, 240), new Vector2(500, 240));
-		Assert.Empty(g.Play._joints);
+		Assert.Equal(2, g.Play._joints.Count);
+		g.Touch(TouchPhase.Began, 0, 0);
+		Assert.Equal(3, g.Play._joints.Count);
+		g.Player.Touch(TouchPhase.Began, 1, new Vector2(300, 240), new Vector2(500, 240));
+		Assert.Equal(2, g.Play._joints.Count);
 		g.Player.Touch(TouchPhase.Moved, 1, new Vector2(250, 240), new Vector2(550, 240));
 		Assert.Equal(5f * 200 / 300, g.Player.Camera.orthographicSize, 3);
 		g.Player.Touch(TouchPhase.Moved, 1, new Vector2(-2600, 240), new Vector2(-1600, 240));
