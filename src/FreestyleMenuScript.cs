@@ -300,7 +300,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 				// menu button resets, before the next scene loads.
 				myCanvas.GetComponent<CanvasGroup>().alpha = (float) (1.0 - 4*time);
 			}else{
-				myCanvas.GetComponent<CanvasGroup>().alpha = (float) 0;
+				myCanvas.GetComponent<CanvasGroup>().alpha = 0;
 				SceneManager.LoadScene("FreestyleMenuScene");
 			}
 		} else if (GameStatus == "GoToMainMenu"){
@@ -312,7 +312,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 				_borderB.SetColors(invColor, invColor);
 				myCanvas.GetComponent<CanvasGroup>().alpha = (float) (1.0 - 4*time);
 			}else{
-				myCanvas.GetComponent<CanvasGroup>().alpha = (float) 0;
+				myCanvas.GetComponent<CanvasGroup>().alpha = 0;
 				SceneManager.LoadScene("MainMenuScene");
 			}
 		} else if (GameStatus == "GoToChallengesMenu"){
@@ -324,7 +324,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 				_borderB.SetColors(invColor, invColor);
 				myCanvas.GetComponent<CanvasGroup>().alpha = (float) (1.0 - 4*time);
 			}else{
-				myCanvas.GetComponent<CanvasGroup>().alpha = (float) 0;
+				myCanvas.GetComponent<CanvasGroup>().alpha = 0;
 				SceneManager.LoadScene("ChallengesMenuScene");
 			}
 		} else {
@@ -406,7 +406,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 			string touchVariable="";
 			Vector2 touchPosition;
 			if (Input.touchCount == 1){	//For ios and android
-				touchPosition = (Vector2)GetComponent<Camera>().ScreenToWorldPoint(Input.GetTouch(0).position);
+				touchPosition = GetComponent<Camera>().ScreenToWorldPoint(Input.GetTouch(0).position);
 				Touch touch = Input.GetTouch(0);
 				if (touch.phase == TouchPhase.Began) {
 					touchVariable = "Began";
@@ -420,7 +420,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 					Pointer.color = invColor;
 				}	
 			}else{	//For other versions and plattforms
-				touchPosition = (Vector2)GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition);
+				touchPosition = GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition);
 				if (Input.GetMouseButtonDown(0)){
 					touchVariable = "Began";
 					Pointer.color = Color.gray;
@@ -1145,8 +1145,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 				Vector2 Pj = _joint_properties[i_j].Position.ToV2();
 				Vector2 dif = Pj - Pi;
 				Vector2 center = 0.5f*(Pi + Pj);
-				// 57.29578 converts radians to degrees for Quaternion.Euler.
-				float target_angle = Mathf.Atan2(dif.y, dif.x) * 57.29578f;
+				float target_angle = Mathf.Atan2(dif.y, dif.x) * Mathf.Rad2Deg;
 				float targetScale = dif.magnitude;
 				// The sprite length equals the joint distance. The thickness scales with the
 				// square root of the area, so a bar at refArea is 2.2 units thick.
@@ -1168,7 +1167,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 			Vector2 Pj = _broken_joint_properties[i_j].Position.ToV2();
 			Vector2 dif = Pj - Pi;
 			Vector2 center = 0.5f*(Pi + Pj);
-			float target_angle = Mathf.Atan2(dif.y, dif.x) * 57.29578f;
+			float target_angle = Mathf.Atan2(dif.y, dif.x) * Mathf.Rad2Deg;
 			float targetScale = dif.magnitude;
 			_broken_bars[i].transform.localScale = new Vector2(targetScale, 2.2f * Mathf.Sqrt((float)_broken_bar_properties[i].A/(float)refArea));
 			_broken_bars[i].transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, target_angle));
@@ -1201,12 +1200,12 @@ public class FreestyleMenuScript : MonoBehaviour {
 			Vector2 P3 = new Vector2(P1[0] + unit_v[0]*L/2 - unit_v[1]*b, P1[1] + unit_v[1]*L/2 + unit_v[0]*b); 
 			Vector2 dif1 = P3 - P1;
 			Vector2 center1 = 0.5f*(P1 + P3);
-			float target_angle1 = Mathf.Atan2(dif1.y, dif1.x) * 57.29578f;
+			float target_angle1 = Mathf.Atan2(dif1.y, dif1.x) * Mathf.Rad2Deg;
 			float targetScale1 = dif1.magnitude;
 			
 			Vector2 dif2 = P3 - P2;
 			Vector2 center2 = 0.5f*(P2 + P3);
-			float target_angle2 = Mathf.Atan2(dif2.y, dif2.x) * 57.29578f;
+			float target_angle2 = Mathf.Atan2(dif2.y, dif2.x) * Mathf.Rad2Deg;
 			float targetScale2 = dif2.magnitude;
 			
 			//Buckle bars 1
@@ -1760,11 +1759,11 @@ public class FreestyleMenuScript : MonoBehaviour {
 		}
 		UnityEngine.UI.Button tempButton = ButUndo.GetComponent<UnityEngine.UI.Button>();
 		ColorBlock tempColorBlock = tempButton.colors;
-		tempColorBlock.disabledColor = new Color32(0xff, 0xff, 0xff, 0x80);
+		tempColorBlock.disabledColor = DisabledColor;
 		tempButton.colors = tempColorBlock;
 		UnityEngine.UI.Button tempButton2 = ButRedo.GetComponent<UnityEngine.UI.Button>();
 		ColorBlock tempColorBlock2 = tempButton2.colors;
-		tempColorBlock2.disabledColor = new Color32(0xff, 0xff, 0xff, 0x80);
+		tempColorBlock2.disabledColor = DisabledColor;
 		tempButton2.colors = tempColorBlock2;
 		Img1S.color = invColor;
 		Img2S.color = invColor;
@@ -1913,7 +1912,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 	{
 		_bars.Add( (GameObject)Object.Instantiate(_bar, 0.5f*(_joint_properties[istart].Position.ToV2() + _joint_properties[iend].Position.ToV2()), Quaternion.identity));
 		Vector2_double dif = _joint_properties[iend].Position - _joint_properties[istart].Position;
-		float target_angle = Mathf.Atan2((float)dif.y, (float)dif.x) * 57.29578f;
+		float target_angle = Mathf.Atan2((float)dif.y, (float)dif.x) * Mathf.Rad2Deg;
 		_bars[_bars.Count - 1].transform.localScale = new Vector2(Vector2.Distance(_joint_properties[istart].Position.ToV2(), _joint_properties[iend].Position.ToV2()), 4.0f);
 		_bars[_bars.Count - 1].transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, target_angle));
 		// New bars use the same material constants for every bar, and rest length is the current
@@ -1925,7 +1924,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 	{
 		_broken_bars.Add( (GameObject)Object.Instantiate(_bar, 0.5f*(_joint_properties[istart].Position.ToV2() + _broken_joint_properties[iend].Position.ToV2()), Quaternion.identity));
 		Vector2_double dif = _broken_joint_properties[iend].Position - _joint_properties[istart].Position;
-		float target_angle = Mathf.Atan2((float)dif.y, (float)dif.x) * 57.29578f;
+		float target_angle = Mathf.Atan2((float)dif.y, (float)dif.x) * Mathf.Rad2Deg;
 		_broken_bars[_broken_bars.Count - 1].transform.localScale = new Vector2(Vector2.Distance(_joint_properties[istart].Position.ToV2(), _broken_joint_properties[iend].Position.ToV2()), 4.0f);
 		_broken_bars[_broken_bars.Count - 1].transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, target_angle));
 		_broken_bar_properties.Add(new BarProperties(istart, iend, dif.Magnitude(), area, area*area*265/276, 7.0e10, 2700, 1.5e8, 0.1, edit));
