@@ -587,18 +587,17 @@ public class FreestyleMenuScript : MonoBehaviour {
 						}else if (istart_node > -1){
 							// find adjacent bars
 							List<int> adjacent_bars = new List<int>();
-							// This flag stays true only when no bar touches the joint, so only a
-							// free joint is deleted outright.
-							bool only_one_bar = true;
+							// Only a free joint, with no bar touching it, is deleted outright.
+							bool no_bars = true;
 							for (int i=0; i < _bar_properties.Count; i++){
 								int node_i = _bar_properties[i].node_i;
 								int node_j = _bar_properties[i].node_j;
 								if ( (istart_node == node_i) || (istart_node == node_j) ){
 									adjacent_bars.Add(i);
-									only_one_bar = false;
+									no_bars = false;
 								}
 							}
-							if (only_one_bar && _joint_properties[istart_node].Edit == 0){
+							if (no_bars && _joint_properties[istart_node].Edit == 0){
 								RemoveNode(istart_node);
 								for (int i=0; i < _bar_properties.Count; i++){
 									int node_i = _bar_properties[i].node_i;
@@ -615,18 +614,18 @@ public class FreestyleMenuScript : MonoBehaviour {
 							}else if (adjacent_bars.Count == 2 && _joint_properties[istart_node].Edit == 0){
 								// Here we need to determine which adjacent bar belongs to the same "global" bar
 								// if they are aligned that means that this bar needs to be joined back again
-								int imove_ar = adjacent_bars[0], imove_br = adjacent_bars[1];
+								int bar_a = adjacent_bars[0], bar_b = adjacent_bars[1];
 								int iar;
-								if (_bar_properties[imove_ar].node_i == istart_node){
-									iar = _bar_properties[imove_ar].node_j;
+								if (_bar_properties[bar_a].node_i == istart_node){
+									iar = _bar_properties[bar_a].node_j;
 								}else{
-									iar = _bar_properties[imove_ar].node_i;
+									iar = _bar_properties[bar_a].node_i;
 								}
 								int ibr;
-								if (_bar_properties[imove_br].node_i == istart_node){
-									ibr = _bar_properties[imove_br].node_j;
+								if (_bar_properties[bar_b].node_i == istart_node){
+									ibr = _bar_properties[bar_b].node_j;
 								}else{
-									ibr = _bar_properties[imove_br].node_i;
+									ibr = _bar_properties[bar_b].node_i;
 								}
 								Vector2_double posmove_ar = _joint_properties[istart_node].Position;
 								Vector2_double posi_ar = _joint_properties[iar].Position;
@@ -639,16 +638,16 @@ public class FreestyleMenuScript : MonoBehaviour {
 								// (within about 26 degrees of straight) the two bars are taken as
 								// one split bar and joined back. The first bar is kept with the
 								// first bar's area.
-								double theta = Math.Abs(Vector2_double.Dot(v1, v2)) / (mag_v1 * mag_v2);
+								double cos_theta = Math.Abs(Vector2_double.Dot(v1, v2)) / (mag_v1 * mag_v2);
 								
-								if (theta > 0.9){
-									_bar_properties[imove_ar].node_i = iar;
-									_bar_properties[imove_ar].node_j = ibr;
-									_bar_properties[imove_ar].L0 = (_joint_properties[iar].Position - _joint_properties[ibr].Position).Magnitude();
-									_bar_properties[imove_ar].ComputeDerivedProperties();
-									Object.Destroy(_bars[imove_br]);
-									_bars.RemoveAt(imove_br);
-									_bar_properties.RemoveAt(imove_br);
+								if (cos_theta > 0.9){
+									_bar_properties[bar_a].node_i = iar;
+									_bar_properties[bar_a].node_j = ibr;
+									_bar_properties[bar_a].L0 = (_joint_properties[iar].Position - _joint_properties[ibr].Position).Magnitude();
+									_bar_properties[bar_a].ComputeDerivedProperties();
+									Object.Destroy(_bars[bar_b]);
+									_bars.RemoveAt(bar_b);
+									_bar_properties.RemoveAt(bar_b);
 									Object.Destroy(_joints[istart_node]);
 									_joints.RemoveAt(istart_node);
 									Object.Destroy(_roller_cs[istart_node]);
@@ -923,8 +922,8 @@ public class FreestyleMenuScript : MonoBehaviour {
 				// The pop scale is 1 + x*exp(-x) with x = 32*(t - start). It peaks at 1 + 1/e,
 				// about 1.37, at 1/32 s after the start, then settles back to 1, so the star ends
 				// at scale 0.7.
-				double Payload = 32*(AnimationTime - st1p);
-				double sc1 = 1+Payload/Math.Exp(Payload);
+				double x = 32*(AnimationTime - st1p);
+				double sc1 = 1+x/Math.Exp(x);
 				Img1S.transform.localScale = new Vector3((float)(0.7*sc1),(float)(0.7*sc1),1.0f);
 				// Each star needs the score to strictly exceed its threshold. The bool makes the
 				// sound play only once per run.
@@ -941,8 +940,8 @@ public class FreestyleMenuScript : MonoBehaviour {
 			
 			// STAR 2
 			if (AnimationTime > st2p ){
-				double Payload = 32*(AnimationTime - st2p);
-				double sc2 = 1+Payload/Math.Exp(Payload);
+				double x = 32*(AnimationTime - st2p);
+				double sc2 = 1+x/Math.Exp(x);
 				Img2S.transform.localScale = new Vector3((float)(0.7*sc2),(float)(0.7*sc2),1.0f);
 				if (Score > two_nuts){
 					if (star2 == false){
@@ -957,8 +956,8 @@ public class FreestyleMenuScript : MonoBehaviour {
 			
 			// STAR 3
 			if (AnimationTime > st3p ){
-				double Payload = 32*(AnimationTime - st3p);
-				double sc3 = 1+Payload/Math.Exp(Payload);
+				double x = 32*(AnimationTime - st3p);
+				double sc3 = 1+x/Math.Exp(x);
 				Img3S.transform.localScale = new Vector3((float)(0.7*sc3),(float)(0.7*sc3),1.0f);
 				if (Score > three_nuts){
 					if (star3 == false){
@@ -978,11 +977,11 @@ public class FreestyleMenuScript : MonoBehaviour {
 	public void UpdateGraphics(){
 		if (GameStatus != "Scoring"){
 			for (int k = 0; k < _joints.Count; k++){
-				Vector2 touchPosition = _joint_properties[k].Position.ToV2();
-				_joints[k].transform.position = touchPosition;
-				_roller_cs[k].transform.position = touchPosition;
-				_fix_cs[k].transform.position = touchPosition;
-				_weights[k].transform.position = touchPosition;
+				Vector2 position = _joint_properties[k].Position.ToV2();
+				_joints[k].transform.position = position;
+				_roller_cs[k].transform.position = position;
+				_fix_cs[k].transform.position = position;
+				_weights[k].transform.position = position;
 			}
 			PlotBars();
 			PlotBrokenBars();
@@ -1500,9 +1499,9 @@ public class FreestyleMenuScript : MonoBehaviour {
 	}
 	
 	public void LoadLevel(int level_number){
-		TextAsset checkpointsText = (TextAsset)Resources.Load("Levels");
+		TextAsset levelsText = (TextAsset)Resources.Load("Levels");
 		XmlDocument xmlDocument = new XmlDocument();
-		xmlDocument.LoadXml(checkpointsText.text);
+		xmlDocument.LoadXml(levelsText.text);
 		string query = ("/levels/level[@id="+level_number.ToString()+"]");
 		XmlNode xmlNode = xmlDocument.SelectSingleNode(query);
 		string xmlString = "<level>"+xmlNode.InnerXml+"</level>";
@@ -1518,14 +1517,14 @@ public class FreestyleMenuScript : MonoBehaviour {
 		{
 			// Level files use an origin shifted by (5, 5.1) from world coordinates. ModelToXML
 			// adds back the same offsets, so saving and loading round-trip.
-			float touchPositionX = float.Parse(node.SelectSingleNode("x").InnerText) - 5;
-			float touchPositionY = float.Parse(node.SelectSingleNode("y").InnerText) - 5.1f;
-			Vector2 touchPosition = new Vector2(touchPositionX, touchPositionY);
-			_joints.Add( (GameObject)Object.Instantiate(_joint, new Vector3(touchPosition[0], touchPosition[1], 0.0f), Quaternion.identity));
-			_fix_cs.Add( (GameObject)Object.Instantiate(_fix, new Vector3(touchPosition[0], touchPosition[1], 0.0f), Quaternion.identity));
-			_roller_cs.Add( (GameObject)Object.Instantiate(_roller, new Vector3(touchPosition[0], touchPosition[1], 0.0f), Quaternion.identity));
-			_weights.Add( (GameObject)Object.Instantiate(_weight, new Vector3(touchPosition[0], touchPosition[1], 0.0f), Quaternion.identity));
-			_joint_properties.Add(new JointProperties(touchPosition, Standard_Radius));
+			float positionX = float.Parse(node.SelectSingleNode("x").InnerText) - 5;
+			float positionY = float.Parse(node.SelectSingleNode("y").InnerText) - 5.1f;
+			Vector2 position = new Vector2(positionX, positionY);
+			_joints.Add( (GameObject)Object.Instantiate(_joint, new Vector3(position[0], position[1], 0.0f), Quaternion.identity));
+			_fix_cs.Add( (GameObject)Object.Instantiate(_fix, new Vector3(position[0], position[1], 0.0f), Quaternion.identity));
+			_roller_cs.Add( (GameObject)Object.Instantiate(_roller, new Vector3(position[0], position[1], 0.0f), Quaternion.identity));
+			_weights.Add( (GameObject)Object.Instantiate(_weight, new Vector3(position[0], position[1], 0.0f), Quaternion.identity));
+			_joint_properties.Add(new JointProperties(position, Standard_Radius));
 			_fix_cs[_fix_cs.Count -1].GetComponent<Renderer>().enabled = false;
 			_roller_cs[_roller_cs.Count -1].GetComponent<Renderer>().enabled = false;
 			_weights[_weights.Count -1].GetComponent<Renderer>().enabled = false;
@@ -1569,13 +1568,13 @@ public class FreestyleMenuScript : MonoBehaviour {
 		XmlNode xmlBars = xmlLevel.SelectSingleNode("/level/bars");
 		foreach (XmlNode node in xmlBars)
 		{
-			int imove_ar = int.Parse(node.SelectSingleNode("i").InnerText);
-			int imove_br = int.Parse(node.SelectSingleNode("j").InnerText);
+			int node_i = int.Parse(node.SelectSingleNode("i").InnerText);
+			int node_j = int.Parse(node.SelectSingleNode("j").InnerText);
 			float A =  float.Parse(node.SelectSingleNode("area").InnerText);
 			int e = int.Parse(node.SelectSingleNode("edit").InnerText);
 			// Bars must follow the nodes, because their i and j are indices into the joint list
 			// just built.
-			AddBar(imove_ar, imove_br, A, e);
+			AddBar(node_i, node_j, A, e);
 		}
 		//SCORES
 		XmlNode xmlScores = xmlLevel.SelectSingleNode("/level/scores");
@@ -1841,8 +1840,8 @@ public class FreestyleMenuScript : MonoBehaviour {
             float p = Vector2.Dot(v1, unit_v);
 			float d1 = v1.magnitude;
             float dist_rb = Mathf.Sqrt(d1*d1 - p*p);
-			float theta = p/(Pj - Pi).magnitude;
-			if (dist_rb < dist_tol/2 && theta > 0.2 && theta < 0.8)
+			float fraction = p/(Pj - Pi).magnitude;
+			if (dist_rb < dist_tol/2 && fraction > 0.2 && fraction < 0.8)
 			{
 				float dist = (position - 0.5f*(Pi+Pj)).magnitude;
 				if (dist < mindist)
