@@ -1904,8 +1904,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 			double Length = (_joint_properties[j].Position - _joint_properties[k].Position).Magnitude();
 			_bar_properties[i].Resize(Length);
 		}
-		List<int> to_delete = RepeatedBars(); 
-		DeleteBars(to_delete);
+		DeleteBars(RepeatedBars());
 	}
 	public void AddBar(int istart, int iend, double area, int edit)
 	{
@@ -1939,8 +1938,7 @@ public class FreestyleMenuScript : MonoBehaviour {
 	}
 	public void MergeBars()
 	{
-		List<int> bars_to_delete = RepeatedBars(); 
-		DeleteBars(bars_to_delete);
+		DeleteBars(RepeatedBars());
 	}
 	public List<int> RepeatedBars()
 	{
@@ -1993,13 +1991,12 @@ public class FreestyleMenuScript : MonoBehaviour {
 		int istartSplit = _bar_properties[ib].node_i;
 		int iendSplit = _bar_properties[ib].node_j;
 		double areaS = _bar_properties[ib].A;
-		int imoveS = imove;
 		
 		// If the joint already ends the bar, no halves are added and the bar is only deleted.
-		if ( (istartSplit != imoveS) && (iendSplit != imoveS) )
+		if ( (istartSplit != imove) && (iendSplit != imove) )
 		{
-			AddBar(istartSplit, imoveS, areaS, 0);
-			AddBar(iendSplit, imoveS, areaS, 0);
+			AddBar(istartSplit, imove, areaS, 0);
+			AddBar(iendSplit, imove, areaS, 0);
 		}
 		
 		DeleteBar(ib);

@@ -43,8 +43,7 @@ public class JointProperties
 
     public JointProperties(Vector2 _Position, double _Radius) // Overload para poder inicializar con un Vector2
     {
-        Vector2_double _p = new Vector2_double(_Position.x, _Position.y);
-        Position = _p;
+        Position = new Vector2_double(_Position.x, _Position.y);
         Velocity = Vector2_double.Zero();
         Acceleration = Vector2_double.Zero();
         Force = Vector2_double.Zero();

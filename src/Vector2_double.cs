@@ -18,14 +18,12 @@ public class Vector2_double
 
     public static double Dot(Vector2_double _v1, Vector2_double _v2)
     {
-        double res = _v1.x * _v2.x + _v1.y * _v2.y;
-        return res;
+        return _v1.x * _v2.x + _v1.y * _v2.y;
     }
     
     public double Magnitude()
     {
-        double res = System.Math.Sqrt(x * x + y * y);
-        return res;
+        return System.Math.Sqrt(x * x + y * y);
     }
 
     /// <summary>
@@ -34,14 +32,12 @@ public class Vector2_double
     public Vector2_double Normalized()
     {
         double m = System.Math.Sqrt(x * x + y * y);
-        Vector2_double _res = new Vector2_double(x/m, y/m);
-        return _res;
+        return new Vector2_double(x/m, y/m);
     }
 
     public static Vector2_double Zero()
     {
-        Vector2_double _res = new Vector2_double(0,0);
-        return _res;
+        return new Vector2_double(0,0);
     }
 
     /// <summary>
@@ -49,45 +45,38 @@ public class Vector2_double
     /// </summary>
     public Vector2 ToV2()
     {
-        Vector2 _res = new Vector2((float)x, (float)y);
-        return _res;
+        return new Vector2((float)x, (float)y);
     }
 
     // Operadores //
     public static Vector2_double operator +(Vector2_double _v1, Vector2_double _v2)
     {
-        Vector2_double _res = new Vector2_double(_v1.x + _v2.x, _v1.y + _v2.y);
-        return _res;
+        return new Vector2_double(_v1.x + _v2.x, _v1.y + _v2.y);
     }
 
     public static Vector2_double operator -(Vector2_double _v1, Vector2_double _v2)
     {
-        Vector2_double _res = new Vector2_double(_v1.x - _v2.x, _v1.y - _v2.y);
-        return _res;
+        return new Vector2_double(_v1.x - _v2.x, _v1.y - _v2.y);
     }
 
     public static Vector2_double operator *(Vector2_double _v, double _a)
     {
-        Vector2_double _res = new Vector2_double(_v.x*_a, _v.y*_a);
-        return _res;
+        return new Vector2_double(_v.x*_a, _v.y*_a);
     }
 
     public static Vector2_double operator *(double _a, Vector2_double _v)
     {
-        Vector2_double _res = new Vector2_double(_v.x*_a, _v.y*_a);
-        return _res;
+        return new Vector2_double(_v.x*_a, _v.y*_a);
     }
 
     public static Vector2_double operator /(Vector2_double _v, double _a)
     {
-        Vector2_double _res = new Vector2_double(_v.x/_a, _v.y/_a);
-        return _res;
+        return new Vector2_double(_v.x/_a, _v.y/_a);
     }
 
     public static explicit operator Vector2_double(Vector2 _v)
     {
-        Vector2_double _res = new Vector2_double(_v.x, _v.y);
-        return _res;
+        return new Vector2_double(_v.x, _v.y);
     }
 
 }
